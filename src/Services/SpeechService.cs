@@ -1,5 +1,6 @@
 using System.IO;
 using System.Speech.Synthesis;
+using KatekizamCitalica.Models;
 
 namespace KatekizamCitalica.Services;
 
@@ -213,6 +214,13 @@ public sealed class SpeechService : IDisposable
             catch { /* pogreška u govoru ne smije srušiti aplikaciju */ }
         }, CancellationToken.None);
     }
+
+    /// <summary>Čita jedan paragraf: broj pa tekst.</summary>
+    public void CitajParagraf(KatekizamParagraf paragraf) => Speak(paragraf.DisplayText);
+
+    /// <summary>Čita naslov jedinice, pa njezine paragrafe redom.</summary>
+    public void CitajJedinicu(string naslov, List<KatekizamParagraf> paragrafi)
+        => Speak(string.Join(Environment.NewLine, paragrafi.Select(p => p.DisplayText).Prepend(naslov)));
 
     /// <summary>Klasičan System.Speech govor (pouzdan).</summary>
     private async Task SapiSpeakAsync(string text, CancellationToken token)

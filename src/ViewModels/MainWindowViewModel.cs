@@ -18,7 +18,7 @@ public sealed class MainWindowViewModel : ViewModelBase
     private const double MaxFontSize = 40;
 
     private readonly SQLiteService _sqliteService;
-    private readonly GovorService _govorService = new();
+    private readonly SpeechService _govorService = new();
     private DioOption? _selectedDio;
     private JezikOption? _selectedJezik;
     private bool _jezikInit;
@@ -104,7 +104,7 @@ public sealed class MainWindowViewModel : ViewModelBase
             // reload before the database has been checked.
             if (SetProperty(ref _selectedJezik, value) && value is not null && _jezikInit)
             {
-                _govorService.Zaustavi();
+                _govorService.Stop();
                 Prijevod.I.Postavi(value.Kod);
                 LokalizirajDijelove();
                 LokalizirajPoruke();
@@ -478,7 +478,7 @@ public sealed class MainWindowViewModel : ViewModelBase
         ToggleDyslexicFontCommand = new RelayCommand(_ => UseDyslexicFont = !UseDyslexicFont);
         ToggleSpacingCommand = new RelayCommand(_ => ExtraSpacing = !ExtraSpacing);
         ReadAloudCommand = new RelayCommand(_ => ReadAloud(), _ => Paragrafi.Count > 0);
-        StopReadingCommand = new RelayCommand(_ => _govorService.Zaustavi());
+        StopReadingCommand = new RelayCommand(_ => _govorService.Stop());
 
         // Settings must be read before InitializeAsync and before any setter runs; this is why the
         // fields are written directly while reading.

@@ -1,21 +1,22 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
+using KatekizamCitalica.Services;
 
 namespace KatekizamCitalica.Views {
     public partial class DonationWindow : Window {
         public DonationWindow() {
             InitializeComponent();
 
-            ThankYouText.Text = "Sve aplikacije, programi i pomagala našeg portala su besplatne i razvijene s ljubavlju prema braći i Isusu Kristu. Doniranjem će te pomoći i ubrzati razvoj drugih programa. Posjetite nas na našem kršćanskom portalu https://portal.example. Hvaljen Isus.";
-            AccountHolderText.Text = "Marko i Ana Primjer";
-            BankNameText.Text = "Volksbank Raiffeisenbank eG";
-            IbanText.Text = "DE00 0000 0000 0000 0000 00";
+            ThankYouText.Text = DonationInfo.ThankYouMessage;
+            AccountHolderText.Text = DonationInfo.AccountHolderName;
+            BankNameText.Text = DonationInfo.BankName;
+            IbanText.Text = DonationInfo.Iban;
         }
 
         private void OpenPayPal_Click(object sender, RoutedEventArgs e) {
             try {
-                var paypalAddress = "https://www.paypal.com/paypalme/primjer";
+                var paypalAddress = DonationInfo.PayPalUrl;
 
                 // UseShellExecute hands the link to the default browser; without it the URL would
                 // be treated as an executable path.
@@ -37,7 +38,7 @@ namespace KatekizamCitalica.Views {
             try {
                 // The clipboard gets the IBAN without the grouping spaces used for display, so it
                 // pastes as one unbroken string.
-                var iban = "DE00 0000 0000 0000 0000 00".Replace(" ", string.Empty);
+                var iban = DonationInfo.Iban.Replace(" ", string.Empty);
                 Clipboard.SetText(iban);
                 CopyConfirmationText.Visibility = Visibility.Visible;
             }
