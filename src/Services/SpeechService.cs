@@ -116,6 +116,10 @@ public sealed class SpeechService : IDisposable
         if (glas is null) return;
         Stop();
         _odabrani = glas;
+        // The flag follows the chosen voice, by the same rule as at startup.
+        _croatianVoiceSelected = glas.Nacin == Nacin.Azure
+                                 || glas.Prikaz.Contains("(hr", StringComparison.OrdinalIgnoreCase)
+                                 || glas.Prikaz.Contains("Matej", StringComparison.OrdinalIgnoreCase);
         if (glas.Nacin == Nacin.Sapi)
         {
             try { _sapi.SelectVoice(glas.Id); } catch { }
@@ -267,15 +271,18 @@ public sealed class SpeechService : IDisposable
             // A new GUID per file keeps overlapping or quickly repeated calls from writing to the
             // same temp file.
             var wavPath = Path.Combine(Path.GetTempPath(), "ks-katekizam-" + Guid.NewGuid().ToString("N") + ".wav");
-            await using (var fs = File.Create(wavPath))
+            try
             {
-                await using var readable = stream.AsStreamForRead();
-                await readable.CopyToAsync(fs, token).ConfigureAwait(false);
+                await using (var fs = File.Create(wavPath))
+                {
+                    await using var readable = stream.AsStreamForRead();
+                    await readable.CopyToAsync(fs, token).ConfigureAwait(false);
+                }
+                return await OdsvirajWavAsync(wavPath, token).ConfigureAwait(false);
             }
-            var ok = await OdsvirajWavAsync(wavPath, token).ConfigureAwait(false);
-            // The temp wav is deleted after playback ends or fails. Deletion errors are ignored.
-            try { File.Delete(wavPath); } catch { }
-            return ok;
+            // The temp wav is deleted after playback ends, fails or is cancelled. Deletion errors
+            // are ignored.
+            finally { try { File.Delete(wavPath); } catch { } }
         }
         catch (OperationCanceledException) { throw; }
         catch { return false; }
@@ -336,9 +343,10 @@ public sealed class SpeechService : IDisposable
                 // falls back to OneCore or SAPI.
                 if (!resp.IsSuccessStatusCode) return false;
                 var bajt = await resp.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
-                // The file is written only after the whole body has arrived. A cancelled download
-                // therefore leaves no cache entry.
-                await File.WriteAllBytesAsync(wavPath, bajt, token).ConfigureAwait(false);
+                // The file is written only after the whole body has arrived, and a write that is
+                // cancelled or fails is deleted, so no partial cache entry remains.
+                try { await File.WriteAllBytesAsync(wavPath, bajt, token).ConfigureAwait(false); }
+                catch { try { File.Delete(wavPath); } catch { } throw; }
             }
             return await OdsvirajWavAsync(wavPath, token).ConfigureAwait(false);
         }

@@ -706,7 +706,17 @@ public sealed class MainWindowViewModel : ViewModelBase
             return;
         }
 
-        int? jedinicaId = await _sqliteService.GetJedinicaZaBrojAsync(broj);
+        int? jedinicaId;
+        try
+        {
+            jedinicaId = await _sqliteService.GetJedinicaZaBrojAsync(broj);
+        }
+        catch (Exception ex)
+        {
+            ShowError(ex);
+            return;
+        }
+
         if (jedinicaId is null)
         {
             StatusMessage = $"Paragraf broj {broj} nije pronađen u bazi.";
