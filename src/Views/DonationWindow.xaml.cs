@@ -16,12 +16,10 @@ namespace KatekizamCitalica.Views {
 
         private void OpenPayPal_Click(object sender, RoutedEventArgs e) {
             try {
-                var paypalAddress = DonationInfo.PayPalUrl;
-
                 // UseShellExecute hands the link to the default browser; without it the URL would
                 // be treated as an executable path.
                 Process.Start(new ProcessStartInfo {
-                    FileName = paypalAddress,
+                    FileName = DonationInfo.PayPalUrl,
                     UseShellExecute = true
                 });
             }
