@@ -117,9 +117,7 @@ public sealed class SpeechService : IDisposable
         Stop();
         _odabrani = glas;
         // The flag follows the chosen voice, by the same rule as at startup.
-        _croatianVoiceSelected = glas.Nacin == Nacin.Azure
-                                 || glas.Prikaz.Contains("(hr", StringComparison.OrdinalIgnoreCase)
-                                 || glas.Prikaz.Contains("Matej", StringComparison.OrdinalIgnoreCase);
+        _croatianVoiceSelected = JeHrvatski(glas);
         if (glas.Nacin == Nacin.Sapi)
         {
             try { _sapi.SelectVoice(glas.Id); } catch { }
@@ -146,16 +144,21 @@ public sealed class SpeechService : IDisposable
         }
         if (_odabrani is not null)
         {
-            // A voice counts as Croatian if it is an Azure voice, a OneCore entry whose label
-            // carries "(hr…)", or a name containing "Matej". This recomputes the flag even when
-            // ProbajNaciHrvatskiSapi had already set it.
-            _croatianVoiceSelected = _odabrani.Nacin == Nacin.Azure
-                                     || _odabrani.Prikaz.Contains("(hr", StringComparison.OrdinalIgnoreCase)
-                                     || _odabrani.Prikaz.Contains("Matej", StringComparison.OrdinalIgnoreCase);
+            // This recomputes the flag even when ProbajNaciHrvatskiSapi had already set it.
+            _croatianVoiceSelected = JeHrvatski(_odabrani);
             if (_odabrani.Nacin == Nacin.Sapi)
                 try { _sapi.SelectVoice(_odabrani.Id); } catch { }
         }
     }
+
+    /// <summary>
+    /// A voice counts as Croatian if it is an Azure voice, a OneCore entry whose label carries
+    /// "(hr…)", or a name containing "Matej".
+    /// </summary>
+    private static bool JeHrvatski(Glas glas)
+        => glas.Nacin == Nacin.Azure
+           || glas.Prikaz.Contains("(hr", StringComparison.OrdinalIgnoreCase)
+           || glas.Prikaz.Contains("Matej", StringComparison.OrdinalIgnoreCase);
 
     private Glas? ProbajNaciHrvatskiSapi()
     {
